@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows.Input;
 
 using AlbeLix.Commands;
-using AlbeLix.Extensions;
 using AlbeLix.Helper;
 using AlbeLix.Models;
 using AlbeLix.ViewModels;

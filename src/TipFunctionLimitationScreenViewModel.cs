@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 
-using AlbeLix.Extensions;
 using AlbeLix.Helper;
 using MinoDor.Helper;
 using MinoDor.Model.TipScreen;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 
-using AlbeLix.Extensions;
 using AlbeLix.Helper;
 using MinoDor.Helper;
 using MinoDor.Model.TrialScreen;

@@ -1,0 +1,22 @@
+// Stand-in for AlbeLix's RelayCommand: an ICommand that runs an Action<object>.
+using System;
+using System.Windows.Input;
+
+namespace AlbeLix.Commands
+{
+    public class RelayCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+
+        public RelayCommand(Action<object> execute)
+        {
+            _execute = execute;
+        }
+
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter) => _execute(parameter);
+    }
+}
