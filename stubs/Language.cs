@@ -11,7 +11,7 @@ namespace LordaNia
     public class Language
     {
         private readonly string _folder;
-        private Dictionary<string, string> _translations = new Dictionary<string, string>();
+        private Dictionary<string, string> _translations;
 
         public event Action<LanguageMeta> LanguageChanged;
 

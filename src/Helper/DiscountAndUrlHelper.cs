@@ -34,7 +34,7 @@ namespace MinoDor.Helper
         /// </summary>
         public static async Task<OfferPriceInformationResponse> GetOfferPriceInformationAsync(AppInformation app, Dialog dialog)
         {
-            string key = app.Title + "/" + dialog;
+            string key = OfferKey(app, dialog);
             _offerUrls.TryRemove(key, out _);
             OfferPriceInformationResponse offer = await GetAsync<OfferPriceInformationResponse>("offer?app=" + Uri.EscapeDataString(app.Title) + "&dialog=" + dialog, true);
             if (!string.IsNullOrEmpty(offer?.Url))
@@ -50,7 +50,12 @@ namespace MinoDor.Helper
         /// </summary>
         public static string GetOfferUrl(AppInformation app, Dialog dialog)
         {
-            return _offerUrls.TryGetValue(app.Title + "/" + dialog, out string url) ? url : app.Website;
+            return _offerUrls.TryGetValue(OfferKey(app, dialog), out string url) ? url : app.Website;
+        }
+
+        private static string OfferKey(AppInformation app, Dialog dialog)
+        {
+            return app.Title + "/" + dialog;
         }
 
         private static async Task<T> GetAsync<T>(string query, bool notFoundIsNull) where T : class
